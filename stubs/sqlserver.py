@@ -117,7 +117,7 @@ def parameters(d, i):
             i += 13 + (0 if value is None else size)
         else:
             raise ValueError(f'parameter type {kind:#x} is not served')
-        if not status & 0x02:  # 0x02: the caller's value is null, so the declared default is taken
+        if not status & 0x02:  # 0x02 asks for the default: the caller left the value null
             args[name] = value
     return args
 

@@ -90,14 +90,20 @@ namespace elterio
             cmd.Parameters["@ret"].Direction = ParameterDirection.ReturnValue;
             // ExecuteNonQuery must run before the return value is read; until then "@ret" holds no
             // value from the procedure.
-            cmd.ExecuteNonQuery();
-            // The result is whatever integer the "logincheck" procedure returns; its meaning is
-            // set by the procedure, not here.
-            int ret= Convert.ToInt32(cmd.Parameters["@ret"].Value);
-            cmd.Dispose();
-            // Closing is skipped if the command throws, leaving the connection open for the next
-            // call on this instance.
-            con.Close();
+            int ret;
+            try
+            {
+                cmd.ExecuteNonQuery();
+                // The result is whatever integer the "logincheck" procedure returns; its meaning is
+                // set by the procedure, not here.
+                ret= Convert.ToInt32(cmd.Parameters["@ret"].Value);
+            }
+            finally
+            {
+                // Closing also when the command throws gives the connection back to the pool.
+                cmd.Dispose();
+                con.Close();
+            }
             return ret;
         }
     }
@@ -126,10 +132,17 @@ namespace elterio
             // The return value carries the procedure's result, passed back to the caller
             // unchanged.
             cmd.Parameters.Add("@r", SqlDbType.Int).Direction = ParameterDirection.ReturnValue;
-            cmd.ExecuteNonQuery();
-            int ret = Convert.ToInt32(cmd.Parameters["@r"].Value);
-            cmd.Dispose();
-            con.Close();
+            int ret;
+            try
+            {
+                cmd.ExecuteNonQuery();
+                ret = Convert.ToInt32(cmd.Parameters["@r"].Value);
+            }
+            finally
+            {
+                cmd.Dispose();
+                con.Close();
+            }
             return ret;
         }
         public void update_rec(clspacprp p)
@@ -150,9 +163,15 @@ namespace elterio
             cmd.Parameters.Add("@inc", SqlDbType.NText).Value = p.pinc;
             cmd.Parameters.Add("@dur", SqlDbType.NText).Value = p.pdur;
             cmd.Parameters.Add("@ex", SqlDbType.NText).Value = p.pex;
-            cmd.ExecuteNonQuery();
-            cmd.Dispose();
-            con.Close();
+            try
+            {
+                cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                cmd.Dispose();
+                con.Close();
+            }
         }
         /// <summary>
         /// Only pid is sent; the other properties of p are ignored.
@@ -166,9 +185,15 @@ namespace elterio
             SqlCommand cmd = new SqlCommand("delpac", con);
             cmd.CommandType = CommandType.StoredProcedure;
             cmd.Parameters.Add("@id", SqlDbType.Int).Value = p.pid;
-            cmd.ExecuteNonQuery();
-            cmd.Dispose();
-            con.Close();
+            try
+            {
+                cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                cmd.Dispose();
+                con.Close();
+            }
         }
         /// <summary>
         /// Returns every row from "dispac" as a new list, empty when there are no rows.
@@ -181,31 +206,37 @@ namespace elterio
             }
             SqlCommand cmd = new SqlCommand("dispac", con);
             cmd.CommandType = CommandType.StoredProcedure;
-            SqlDataReader dr = cmd.ExecuteReader();
-            System.Collections.Generic.List<clspacprp> l=new System.Collections.Generic.List<clspacprp>();
-            while(dr.Read())
+            try
             {
-                clspacprp p=new clspacprp();
-                // Columns are read by position, so the procedure's select must return id, name,
-                // picture, about, schedule, inclusions, duration and extras in this order.
-                p.pid = Convert.ToInt32(dr[0]);
-                // A database NULL becomes an empty string through ToString, so callers cannot tell
-                // NULL from empty text.
-                p.pname = dr[1].ToString();
-                p.ppic = dr[2].ToString();
-                p.pabt = dr[3].ToString();
-                p.psch = dr[4].ToString();
-                p.pinc = dr[5].ToString();
-                p.pdur = dr[6].ToString();
-                p.pex = dr[7].ToString();
-                l.Add(p);
+                SqlDataReader dr = cmd.ExecuteReader();
+                System.Collections.Generic.List<clspacprp> l=new System.Collections.Generic.List<clspacprp>();
+                while(dr.Read())
+                {
+                    clspacprp p=new clspacprp();
+                    // Columns are read by position, so the procedure's select must return id, name,
+                    // picture, about, schedule, inclusions, duration and extras in this order.
+                    p.pid = Convert.ToInt32(dr[0]);
+                    // A database NULL becomes an empty string through ToString, so callers cannot tell
+                    // NULL from empty text.
+                    p.pname = dr[1].ToString();
+                    p.ppic = dr[2].ToString();
+                    p.pabt = dr[3].ToString();
+                    p.psch = dr[4].ToString();
+                    p.pinc = dr[5].ToString();
+                    p.pdur = dr[6].ToString();
+                    p.pex = dr[7].ToString();
+                    l.Add(p);
+                }
+                // The reader must be closed before the connection is closed or reused, since the
+                // connection allows one open reader at a time.
+                dr.Close();
+                return l;
             }
-            // The reader must be closed before the connection is closed or reused, since the
-            // connection allows one open reader at a time.
-            dr.Close();
-            cmd.Dispose();
-            con.Close();
-            return l;
+            finally
+            {
+                cmd.Dispose();
+                con.Close();
+            }
 
         }
         public System.Collections.Generic.List<clspacprp> find_reck(int pid)
@@ -217,28 +248,34 @@ namespace elterio
             SqlCommand cmd = new SqlCommand("findpack", con);
             cmd.CommandType = CommandType.StoredProcedure;
             cmd.Parameters.Add("@id", SqlDbType.Int).Value = pid;
-            SqlDataReader dr = cmd.ExecuteReader();
-            System.Collections.Generic.List<clspacprp> l = new System.Collections.Generic.List<clspacprp>();
-            // Only the first row is read, so the list holds at most one package; an unknown id
-            // gives an empty list, not null.
-            if(dr.HasRows)
+            try
             {
-                dr.Read();
-                clspacprp p = new clspacprp();
-                p.pid = Convert.ToInt32(dr[0]);
-                p.pname = dr[1].ToString();
-                p.ppic = dr[2].ToString();
-                p.pabt = dr[3].ToString();
-                p.psch = dr[4].ToString();
-                p.pinc = dr[5].ToString();
-                p.pdur = dr[6].ToString();
-                p.pex = dr[7].ToString();
-                l.Add(p);
+                SqlDataReader dr = cmd.ExecuteReader();
+                System.Collections.Generic.List<clspacprp> l = new System.Collections.Generic.List<clspacprp>();
+                // Only the first row is read, so the list holds at most one package; an unknown id
+                // gives an empty list, not null.
+                if(dr.HasRows)
+                {
+                    dr.Read();
+                    clspacprp p = new clspacprp();
+                    p.pid = Convert.ToInt32(dr[0]);
+                    p.pname = dr[1].ToString();
+                    p.ppic = dr[2].ToString();
+                    p.pabt = dr[3].ToString();
+                    p.psch = dr[4].ToString();
+                    p.pinc = dr[5].ToString();
+                    p.pdur = dr[6].ToString();
+                    p.pex = dr[7].ToString();
+                    l.Add(p);
+                }
+                dr.Close();
+                return l;
             }
-            dr.Close();
-            cmd.Dispose();
-            con.Close();
-            return l;
+            finally
+            {
+                cmd.Dispose();
+                con.Close();
+            }
         }
     }
     //interface - logincheck 

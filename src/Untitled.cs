@@ -90,13 +90,12 @@ namespace elterio
             cmd.Parameters["@ret"].Direction = ParameterDirection.ReturnValue;
             // ExecuteNonQuery must run before the return value is read; until then "@ret" holds no
             // value from the procedure.
-            int ret;
             try
             {
                 cmd.ExecuteNonQuery();
                 // The result is whatever integer the "logincheck" procedure returns; its meaning is
                 // set by the procedure, not here.
-                ret= Convert.ToInt32(cmd.Parameters["@ret"].Value);
+                return Convert.ToInt32(cmd.Parameters["@ret"].Value);
             }
             finally
             {
@@ -104,7 +103,6 @@ namespace elterio
                 cmd.Dispose();
                 con.Close();
             }
-            return ret;
         }
     }
     public class clspac:clscon
@@ -132,18 +130,16 @@ namespace elterio
             // The return value carries the procedure's result, passed back to the caller
             // unchanged.
             cmd.Parameters.Add("@r", SqlDbType.Int).Direction = ParameterDirection.ReturnValue;
-            int ret;
             try
             {
                 cmd.ExecuteNonQuery();
-                ret = Convert.ToInt32(cmd.Parameters["@r"].Value);
+                return Convert.ToInt32(cmd.Parameters["@r"].Value);
             }
             finally
             {
                 cmd.Dispose();
                 con.Close();
             }
-            return ret;
         }
         public void update_rec(clspacprp p)
         {
